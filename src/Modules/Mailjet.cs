@@ -16,7 +16,7 @@ namespace MailJet.Modules
             {
                 try
                 {
-                    string text = (string)System.IO.File.ReadAllText(ResolveTemplatePath((string)x.fileName));
+                    string text = System.IO.File.ReadAllText(ResolveTemplatePath((string)x.fileName));
                     TemplateResponse result = new TemplateResponse
                     {
                         html = text
