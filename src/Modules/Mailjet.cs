@@ -86,13 +86,11 @@ namespace MailJet.Modules
 
             MailjetResponse response = await client.PostAsync(request);
 
-            MailResponse mailResponse = new MailResponse
+            return new MailResponse
             {
                 statusCode = response.StatusCode,
                 statusMessage = response.GetErrorMessage()
             };
-
-            return mailResponse;
         }
     
 
